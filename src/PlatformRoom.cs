@@ -176,6 +176,7 @@ namespace Calabash.Plugin.ConsoleApp
             try
             {
                 this.Client.Connect();
+                this.status = PlatformRoom.RoomStatus.Open;
             }
             catch (Exception e)
             {
@@ -190,8 +191,8 @@ namespace Calabash.Plugin.ConsoleApp
         {
             lock (this)
             {
-                // Only an Open room sends a close request. Nothing shown here sets Open, so this
-                // request depends on status being changed elsewhere.
+                // Only an Open room sends a close request; Connect sets Open once the client has
+                // connected.
                 if (this.status != PlatformRoom.RoomStatus.Open)
                 {
                     return;
