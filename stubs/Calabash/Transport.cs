@@ -80,21 +80,29 @@ namespace Calabash.Transport.Client
 
         private void Read(StreamReader reader)
         {
+            string line;
+            while ((line = ReadLine(reader)) != null)
+            {
+                int space = line.IndexOf(' ');
+                if (this.handlers.TryGetValue(line.Substring(0, space), out Action<string> handler))
+                {
+                    handler(line.Substring(space + 1));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The next line, or null once the connection is closed or reset.
+        /// </summary>
+        private static string ReadLine(StreamReader reader)
+        {
             try
             {
-                string line;
-                while ((line = reader.ReadLine()) != null)
-                {
-                    int space = line.IndexOf(' ');
-                    if (this.handlers.TryGetValue(line.Substring(0, space), out Action<string> handler))
-                    {
-                        handler(line.Substring(space + 1));
-                    }
-                }
+                return reader.ReadLine();
             }
             catch (IOException)
             {
-                // The connection was reset: nothing more arrives.
+                return null;
             }
         }
     }
